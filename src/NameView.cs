@@ -3,7 +3,6 @@ using UnityEngine;
 using Cysharp.Threading.Tasks;
 using System.Threading;
 using UnityEngine.InputSystem;
-using DG.Tweening;
 
 /// <summary>
 /// Plays the voice once and then opens view 3. A click during the voice skips it when canSkipVoice

@@ -1,9 +1,9 @@
+using System;
 using System.Collections;
 using UnityEngine;
 using Cysharp.Threading.Tasks;
 using System.Threading;
 using UnityEngine.InputSystem; // New Input System
-using DG.Tweening;
 
 /// <summary>
 /// タイトル画面のView
@@ -365,7 +365,7 @@ public class TitleView : ViewBase
         };
 
         // ★以前の進行をリセットして開始
-        Save(data);
+        SaveManager.Instance.Save(data);
         // StopVoice inside PlayButtonVoiceAndLoadScene resets this mode to None.
         currentVoiceMode = VoiceMode.NewGame;
         SaveManager.Instance.ClearTalkProgress();
