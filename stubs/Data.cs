@@ -168,16 +168,13 @@ namespace UnityEngine
         }
     }
 
-    public class AsyncOperation
-    {
-        public bool isDone { get; internal set; }
-    }
+    public class AsyncOperation { }
 }
 
 namespace UnityEngine.Networking
 {
     /// <summary>Reads file:// addresses; nothing here reaches a network.</summary>
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
@@ -204,10 +201,8 @@ namespace UnityEngine.Networking
                 result = Result.ConnectionError;
                 error = e.Message;
             }
-            return new UnityWebRequestAsyncOperation { webRequest = this, isDone = true };
+            return new UnityWebRequestAsyncOperation { webRequest = this };
         }
-
-        public void Dispose() { }
     }
 
     public class DownloadHandler

@@ -225,8 +225,6 @@ namespace UnityEngine
             SynchronizationContext.SetSynchronizationContext(Context);
             double now = Now;
             Time.deltaTime = (float)(now - lastFrame);
-            Time.time += Time.deltaTime;
-            Time.frameCount++;
             lastFrame = now;
             InputState.BeginFrame();
             if (PendingScene != null) LoadNow(PendingScene);
@@ -280,7 +278,6 @@ namespace UnityEngine
             Context = new MainThreadContext();
             PendingScene = ActiveScene = null;
             QuitRequested = HasQuit = false;
-            Time.time = 0f;
             PlayerPrefs.Unload();
             InputState.Clear();
             Screen.Reset();
@@ -415,6 +412,12 @@ namespace UnityEngine
             return null;
         }
 
+        private static string Rect(GameObject go)
+        {
+            var rect = (RectTransform)go.transform;
+            return $"{rect.sizeDelta.x:0}x{rect.sizeDelta.y:0} at {rect.anchoredPosition}";
+        }
+
         /// <summary>What the screen would show: each active text, image, raw image, slider and button, by object name.</summary>
         public static string Describe()
         {
@@ -426,7 +429,7 @@ namespace UnityEngine
                     switch (c)
                     {
                         case TMPro.TMP_Text t: lines.Add($"[Text] {label}: {t.text}"); break;
-                        case UI.Image i: lines.Add($"[Image] {label}: {(i.sprite == null ? "(none)" : i.sprite.name)}"); break;
+                        case UI.Image i: lines.Add($"[Image] {label}: {(i.sprite == null ? "(none)" : i.sprite.name)} {Rect(go)}"); break;
                         case UI.RawImage r: lines.Add($"[RawImage] {label}: {(r.texture == null ? "(none)" : $"{r.texture.width}x{r.texture.height}")}"); break;
                         case UI.Slider s: lines.Add($"[Slider] {label}: {s.value:0.###}"); break;
                         case UI.Button b: lines.Add($"[Button] {label}{(b.interactable ? "" : " (locked)")}"); break;

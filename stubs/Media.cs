@@ -142,19 +142,15 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
 
     public class AudioClip : Object
     {
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
-        public float length => (float)samples / frequency;
+        public float length { get; private set; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            new AudioClip { name = name, length = (float)lengthSamples / frequency };
 
         /// <summary>Reads the length from a PCM WAV file's fmt and data chunks.</summary>
         internal static AudioClip FromWav(string name, byte[] wav)
@@ -202,13 +198,11 @@ namespace UnityEngine
             Print("Play", clip);
         }
 
-        public void PlayOneShot(AudioClip oneShot) => PlayOneShot(oneShot, 1f);
-
-        public void PlayOneShot(AudioClip oneShot, float volumeScale)
+        public void PlayOneShot(AudioClip oneShot)
         {
             if (oneShot == null) return;
             oneShotsLeft.Add(oneShot.length);
-            Print("PlayOneShot", oneShot, volumeScale);
+            Print("PlayOneShot", oneShot);
         }
 
         public void Stop()
@@ -237,7 +231,7 @@ namespace UnityEngine
             }
         }
 
-        private void Print(string what, AudioClip c, float scale = 1f) =>
-            Console.WriteLine($"[Audio] {what} {name}: {(c == null ? "(none)" : c.name)} (volume {volume * scale:0.00}{(loop ? ", loop" : "")})");
+        private void Print(string what, AudioClip c) =>
+            Console.WriteLine($"[Audio] {what} {name}: {(c == null ? "(none)" : c.name)} (volume {volume:0.00}{(loop ? ", loop" : "")})");
     }
 }
