@@ -93,9 +93,12 @@ namespace UnityEngine
             var chain = new List<Type>();
             for (var t = type; t != null && t != typeof(object); t = t.BaseType) chain.Insert(0, t);
             return chain.SelectMany(t => t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                .Where(f => ((f.IsPublic && !f.IsNotSerialized) || f.GetCustomAttribute<SerializeField>() != null)
-                            && !f.IsInitOnly && !typeof(Object).IsAssignableFrom(f.FieldType));
+                .Where(f => Serialized(f) && !f.IsInitOnly && !typeof(Object).IsAssignableFrom(f.FieldType));
         }
+
+        /// <summary>The engine's rule for a serialized field: public and not [NonSerialized], or [SerializeField].</summary>
+        internal static bool Serialized(FieldInfo f) =>
+            (f.IsPublic && !f.IsNotSerialized) || f.GetCustomAttribute<SerializeField>() != null;
 
         private static void WriteObject(Utf8JsonWriter w, object obj)
         {

@@ -187,7 +187,7 @@ namespace UnityEngine
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!(f.IsPublic && !f.IsNotSerialized) && f.GetCustomAttribute<SerializeField>() == null) continue;
+                    if (!JsonUtility.Serialized(f)) continue;
                     object v = f.GetValue(from);
                     if (v is Object o && map.TryGetValue(o, out var mapped)) v = mapped;
                     else if (v is Events.UnityEventBase) v = Activator.CreateInstance(f.FieldType);
@@ -383,11 +383,12 @@ namespace UnityEngine
 
         private static IEnumerable<(GameObject, string)> Label(List<GameObject> all)
         {
+            var total = all.GroupBy(g => g.name).ToDictionary(g => g.Key, g => g.Count());
             var seen = new Dictionary<string, int>();
             foreach (var go in all)
             {
                 seen[go.name] = seen.TryGetValue(go.name, out var n) ? n + 1 : 1;
-                yield return (go, all.Count(g => g.name == go.name) > 1 ? $"{go.name}#{seen[go.name]}" : go.name);
+                yield return (go, total[go.name] > 1 ? $"{go.name}#{seen[go.name]}" : go.name);
             }
         }
 

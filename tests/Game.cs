@@ -68,10 +68,11 @@ public static class Game
     public static void Press(string button) => Assert.Null(EngineHost.Press(button));
     public static void Slide(string slider, float value) => Assert.Null(EngineHost.Slide(slider, value));
 
-    /// <summary>The rows of a shipped story sheet, with "[r]" shown as a line break.</summary>
+    /// <summary>The rows of a shipped story sheet.</summary>
     public static List<StoryData> Story(string sheet) =>
         JsonUtility.FromJson<StoryDataListWrapper>(File.ReadAllText(Path.Combine(RepoAssets, "StreamingAssets", "Story", sheet + ".json"))).items;
 
+    /// <summary>A row's talk as the window shows it, "[r]" as a line break.</summary>
     public static string Shown(StoryData row) => row.Talk.Replace("[r]", "\n");
 
     /// <summary>The playing source of AudioManager (or any) whose clip has this name.</summary>
