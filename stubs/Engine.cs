@@ -118,20 +118,30 @@ namespace UnityEngine
         internal static void DestroyNow(Object obj)
         {
             if (obj.destroyed) return;
-            if (obj is GameObject go)
-            {
-                foreach (Transform child in go.transform) DestroyNow(child.gameObject);
-                bool active = go.activeInHierarchy;
-                foreach (var c in go.components.ToList()) DestroyComponent(c, active);
-                go.transform.SetParent(null);
-                Objects.Remove(go);
-            }
+            if (obj is GameObject go) Teardown(new[] { go });
             else if (obj is Component c)
             {
                 DestroyComponent(c, c.gameObject.activeInHierarchy);
                 c.gameObject.components.Remove(c);
             }
             obj.destroyed = true;
+        }
+
+        // As in the engine: OnDisable on every active, enabled component of the whole hierarchy,
+        // then OnDestroy, and only after that do the objects compare equal to null.
+        private static void Teardown(IEnumerable<GameObject> roots)
+        {
+            var all = roots.SelectMany(g => g.GetComponentsInChildren<Component>(true)).ToList();
+            foreach (var c in all)
+                if (c.awoken && c.gameObject.activeInHierarchy && Enabled(c)) Call(c.onDisable);
+            foreach (var c in all)
+                if (c.awoken) Call(c.onDestroy);
+            foreach (var c in all)
+            {
+                c.destroyed = c.gameObject.destroyed = true;
+                Objects.Remove(c.gameObject);
+                if (c is Transform t && t.parent != null && !t.parent.gameObject.destroyed) t.SetParent(null);
+            }
         }
 
         private static void DestroyComponent(Component c, bool active)
@@ -207,7 +217,7 @@ namespace UnityEngine
         internal static void LoadNow(string sceneName)
         {
             PendingScene = null;
-            foreach (var go in Objects.Where(g => g.transform.parent == null && !g.dontDestroyOnLoad).ToList()) DestroyNow(go);
+            Teardown(Objects.Where(g => g.transform.parent == null && !g.dontDestroyOnLoad).ToList());
             ActiveScene = sceneName;
             Debug.Log($"[Scene] {sceneName}");
             loading++;
@@ -272,7 +282,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            foreach (var go in Objects.Where(g => g.transform.parent == null).ToList()) DestroyNow(go);
+            Teardown(Objects.Where(g => g.transform.parent == null).ToList());
             Objects.Clear(); pendingAwake.Clear(); destroyQueue.Clear(); coroutines.Clear();
             Timers.Clear(); EndOfFrame.Clear(); Builders.Clear();
             Context = new MainThreadContext();
