@@ -247,6 +247,7 @@ public class GameView : ViewBase
         if (!string.IsNullOrEmpty(currentPlace))
         {
             talkWindow.SetCurrentSheetName(data.CurrentSheetName);
+            talkWindow.SetBackground(currentPlace);
         }
         // Line indexes reported by the talk window are relative to this offset, so saving
         // mid-scene keeps the absolute position in the sheet.

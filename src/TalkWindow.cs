@@ -129,7 +129,7 @@ public class TalkWindow : MonoBehaviour
     {
         // 背景
         if (!string.IsNullOrEmpty(row.Place))
-            backgroundImage.sprite = placeData.GetSprite(row.Place);
+            SetBackground(row.Place);
 
         // 立ち絵
         if (!string.IsNullOrEmpty(row.Left))
@@ -160,6 +160,14 @@ public class TalkWindow : MonoBehaviour
         // ズーム（"L" "C" "R"、"N" で元に戻す）
         if (!string.IsNullOrEmpty(row.Zoom))
             await zoomController.ApplyZoomAsync(row.Zoom, token);
+    }
+
+    /// <summary>
+    /// 背景を場所名の画像にする（再開時にも使う）
+    /// </summary>
+    public void SetBackground(string place)
+    {
+        backgroundImage.sprite = placeData.GetSprite(place);
     }
 
     /// <summary>
