@@ -101,8 +101,24 @@ public class PlayTests
         Game.Press("Slot0");
         Game.Until(() => Game.Find("TalkWindow") != null);
         UntilShown(1);
+        Assert.Equal(Rows[0].Place, Game.Get<Image>("Background").sprite.name);
         EngineHost.Click();
         UntilShown(2);
+    }
+
+    [Fact]
+    public void ADebugSaveWritesItsSlotAndLoadingItPlaysItsSheet()
+    {
+        Game.Boot("02_PlayGame");
+        UntilShown(0);
+        Game.Press("DebugSave2");
+        Assert.Contains("\"CurrentSheetName\":\"TalkData003\"", Game.SaveFile("slot_2.json"));
+
+        Game.Press("Load");
+        Game.Until(() => Game.Find("Slot2") != null);
+        Game.Press("Slot2");
+        Game.Until(() => Game.Find("TalkWindow") != null);
+        UntilShown(0, Game.Story("TalkData003"));
     }
 
     [Fact]
@@ -112,13 +128,12 @@ public class PlayTests
         UntilShown(0);
         EngineHost.Click();
         UntilShown(1);
-        Game.Press("Config");
-        Game.Until(() => Game.Find("BackToGame") != null);
+        Game.Press("Back");
+        Game.Until(() => Game.Find("TalkWindow") == null);
         var autosave = JsonUtility.FromJson<SaveData>(Game.SaveFile("autosave.json"));
         Assert.Equal(("TalkData000", 1), (autosave.CurrentSheetName, autosave.CurrentLineIndex));
 
-        Game.Press("BackToGame");
-        Game.Until(() => Game.Find("TalkWindow") != null);
+        Game.Load("02_PlayGame");
         UntilShown(1);
     }
 
