@@ -121,34 +121,33 @@ namespace UnityEngine
             if (obj is GameObject go) Teardown(new[] { go });
             else if (obj is Component c)
             {
-                DestroyComponent(c, c.gameObject.activeInHierarchy);
+                End(new List<Component> { c });
                 c.gameObject.components.Remove(c);
             }
             obj.destroyed = true;
         }
 
-        // As in the engine: OnDisable on every active, enabled component of the whole hierarchy,
-        // then OnDestroy, and only after that do the objects compare equal to null.
         private static void Teardown(IEnumerable<GameObject> roots)
         {
             var all = roots.SelectMany(g => g.GetComponentsInChildren<Component>(true)).ToList();
+            End(all);
+            foreach (var t in all.OfType<Transform>())
+            {
+                t.gameObject.destroyed = true;
+                Objects.Remove(t.gameObject);
+                if (t.parent != null && !t.parent.gameObject.destroyed) t.SetParent(null);
+            }
+        }
+
+        // As in the engine: OnDisable on every active, enabled component of the whole hierarchy,
+        // then OnDestroy, and only after that do they compare equal to null.
+        private static void End(List<Component> all)
+        {
             foreach (var c in all)
                 if (c.awoken && c.gameObject.activeInHierarchy && Enabled(c)) Call(c.onDisable);
             foreach (var c in all)
                 if (c.awoken) Call(c.onDestroy);
-            foreach (var c in all)
-            {
-                c.destroyed = c.gameObject.destroyed = true;
-                Objects.Remove(c.gameObject);
-                if (c is Transform t && t.parent != null && !t.parent.gameObject.destroyed) t.SetParent(null);
-            }
-        }
-
-        private static void DestroyComponent(Component c, bool active)
-        {
-            if (c.awoken && active && Enabled(c)) Call(c.onDisable);
-            if (c.awoken) Call(c.onDestroy);
-            c.destroyed = true;
+            foreach (var c in all) c.destroyed = true;
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
