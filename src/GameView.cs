@@ -30,7 +30,7 @@ public class GameView : ViewBase
         // Debug slots must exist before DebugSave is called; the list holds eight entries, so
         // valid slots are 0 to 7.
         CreateDebugSave();
-        Debug.Log("Save0=" + SaveManager.Instance.Load());
+        Debug.Log("Save0=" + (SaveManager.Instance != null ? SaveManager.Instance.Load() : null));
     }
     private void Start()
     {

@@ -41,6 +41,7 @@ public class NameView : ViewBase
     public override async void OnViewOpened()
     {
         base.OnViewOpened();
+        isTransitioning = false;
 
         // 新しいCTを作成
         cts = new CancellationTokenSource();
@@ -92,7 +93,8 @@ public class NameView : ViewBase
     // (クリック／タップで即座に遷移も可なため => void OnScreenClicked())
     private void OnScreenClicked()
     {
-        // isTransitioning is set only by a skip, so every click after a skip is ignored.
+        // isTransitioning is set only by a skip, so every later click until the view opens again is
+        // ignored.
         if (isTransitioning)
             return;
         

@@ -51,8 +51,13 @@ public class StoryLoader : MonoBehaviour
 
         Debug.Log($"[StoryLoader] JSON読み込み開始: {url}");
 
-        UnityWebRequest www = UnityWebRequest.Get(url);
-        await www.SendWebRequest();
+        using UnityWebRequest www = UnityWebRequest.Get(url);
+        try
+        {
+            await www.SendWebRequest();
+        }
+        // The await throws on a failed request; www.result then takes the error branch below.
+        catch (UnityWebRequestException) { }
 
         if (www.result == UnityWebRequest.Result.Success)
         {

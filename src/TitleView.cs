@@ -111,7 +111,7 @@ public class TitleView : ViewBase
 
         // タイトル音声の再生（再生条件を満たしていれば）
         PlayTitleVoice();
-        TitleBGM.Play();
+        if (TitleBGM != null) TitleBGM.Play();
     }
 
     // Viewから離れた時に音声を停止
@@ -258,7 +258,7 @@ public class TitleView : ViewBase
         }
         public void StopBGM() {
         // 音量を徐々に0にする
-        StartCoroutine(FadeOut(TitleBGM, 2.0f));
+        if (TitleBGM != null) StartCoroutine(FadeOut(TitleBGM, 2.0f));
         }
 
     #endregion

@@ -177,7 +177,7 @@ namespace UnityEngine
 namespace UnityEngine.Networking
 {
     /// <summary>Reads file:// addresses; nothing here reaches a network.</summary>
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
@@ -206,6 +206,9 @@ namespace UnityEngine.Networking
             }
             return new UnityWebRequestAsyncOperation { webRequest = this };
         }
+
+        /// <summary>Releases the downloaded bytes.</summary>
+        public void Dispose() => downloadHandler.data = null;
     }
 
     public class DownloadHandler

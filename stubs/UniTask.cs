@@ -65,9 +65,19 @@ namespace Cysharp.Threading.Tasks
         private static void Log(Task task) => task.ContinueWith(t => Debug.LogException(t.Exception.InnerException),
             CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted | TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
 
-        /// <summary>The request has finished when SendWebRequest returns, so this resumes at once.</summary>
+        /// <summary>
+        /// The request has finished when SendWebRequest returns, so this resumes at once; a failed
+        /// request throws UnityWebRequestException, as UniTask's awaiter does.
+        /// </summary>
         public static TaskAwaiter<UnityWebRequest> GetAwaiter(this UnityWebRequestAsyncOperation operation) =>
-            Task.FromResult(operation.webRequest).GetAwaiter();
+            (operation.webRequest.result == UnityWebRequest.Result.Success
+                ? Task.FromResult(operation.webRequest)
+                : Task.FromException<UnityWebRequest>(new UnityWebRequestException(operation.webRequest))).GetAwaiter();
+    }
+
+    public class UnityWebRequestException : Exception
+    {
+        public UnityWebRequestException(UnityWebRequest request) : base(request.error) { }
     }
 
     public struct AsyncUniTaskMethodBuilder

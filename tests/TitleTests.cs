@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -69,6 +70,20 @@ public class TitleTests
 
         Game.Until(() => EngineHost.ActiveScene == scene);
         Assert.True(clock.Elapsed.TotalSeconds >= 1.5, "the button voice is 1.5 s long");
+    }
+
+    [Fact]
+    public void WithoutATitleBgmTheTitleOpensAndAButtonStillLoadsItsScene()
+    {
+        Game.Boot("00_Title");
+        EngineHost.Step();
+        var title = Game.Get<TitleScene>("TitleScene").GetComponentInChildren<TitleView>(true);
+        typeof(TitleView).GetField("TitleBGM", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(title, null);
+        Game.Until(() => Game.Find("TitleView") != null);
+        EngineHost.Step();
+        Game.Press("Load");
+        Game.Until(() => EngineHost.ActiveScene == "01_LoadGame");
+        Assert.DoesNotContain(Game.Log, l => l.Contains("NullReferenceException"));
     }
 
     [Fact]
