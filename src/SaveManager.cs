@@ -99,7 +99,7 @@ public class SaveManager : MonoBehaviour
 
     string GetAutoSaveFilePath()
     {
-        return GetSaveFolderPath() + "/autosave.json";
+        return GetSaveFolderPath() + "/" + AutoSaveFileName;
     }
 
 
